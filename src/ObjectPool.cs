@@ -1,0 +1,26 @@
+using System;
+
+public class ObjectPool<T>
+{
+    private readonly int poolSize;
+    private readonly T[] objects;
+
+    private int lastIndex;
+
+    public ObjectPool(int poolSize, Func<T> instantiate)
+    {
+        this.poolSize = poolSize;
+        this.objects = new T[poolSize];
+        
+        for (int i = 0; i < poolSize; i++)
+        {
+            T instance = instantiate();
+            this.objects[i] = instance;
+        }
+    }
+    
+    public T GetOldestObject()
+    {
+        return objects[lastIndex++ % poolSize];
+    }
+}
