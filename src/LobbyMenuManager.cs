@@ -2,6 +2,7 @@ using HeathenEngineering.SteamworksIntegration;
 using HeathenEngineering.SteamworksIntegration.UI;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class LobbyMenuManager : SingletonMonobehaviour<LobbyMenuManager>
 {
@@ -19,6 +20,8 @@ public class LobbyMenuManager : SingletonMonobehaviour<LobbyMenuManager>
         lobbyManager.evtUserLeft.AddListener(OnUserLeft);
 
         API.Matchmaking.Client.EventLobbyEnterSuccess.AddListener(OnLobbyEnterSuccess);
+
+        buttonStartGame.GetComponent<Button>().onClick.AddListener(GameClient.StartServer);
     }
 
     private void OnEnable()

@@ -81,7 +81,9 @@ public class PlayerController : NetworkBehaviour
     [ServerRpc]
     void Die()
     {
-
+        GameObject ragdollObject = Instantiate(ragdollPrefab, transform.position, transform.rotation);
+        InstanceFinder.ServerManager.Spawn(ragdollObject);
+        Despawn();
     }
     #endregion
 
