@@ -116,7 +116,6 @@ namespace HeathenEngineering.SteamworksIntegration
 
     public struct LobbyMemberData
     {
-        public LobbyData lobby;
         public UserData user;
     }
 
@@ -130,16 +129,9 @@ namespace HeathenEngineering.SteamworksIntegration
         public ulong id;
 
         internal SteamHost.Lobby State => SteamHost.lobbies[id];
-        public LobbyMemberData Owner => new() { lobby = this, user = UserData.Get(State.owner) };
+        public LobbyMemberData Owner => new() { user = UserData.Get(State.owner) };
         public bool IsOwner => State.owner == SteamHost.user;
-        public LobbyMemberData[] Members
-        {
-            get
-            {
-                LobbyData lobby = this;
-                return State.members.Select(m => new LobbyMemberData { lobby = lobby, user = UserData.Get(m) }).ToArray();
-            }
-        }
+        public LobbyMemberData[] Members => State.members.Select(m => new LobbyMemberData { user = UserData.Get(m) }).ToArray();
         public LobbyGameServer GameServer => new() { id = State.gameServer };
 
         public void SetGameServer()

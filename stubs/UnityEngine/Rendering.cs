@@ -60,7 +60,6 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) => values[Shader.PropertyToID(name)] = value;
 
         public float GetFloat(int nameID) => (float)values[nameID];
-        public int GetInt(int nameID) => (int)values[nameID];
         public Texture GetTexture(int nameID) => (Texture)values[nameID];
         public Vector4 GetVector(string name) => (Vector4)values[Shader.PropertyToID(name)];
     }

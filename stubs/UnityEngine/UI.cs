@@ -11,7 +11,6 @@ namespace UnityEngine.Events
         private Action listeners;
 
         public void AddListener(Action call) => listeners += call;
-        public void RemoveAllListeners() => listeners = null;
         public void Invoke() => listeners?.Invoke();
     }
 
