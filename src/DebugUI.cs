@@ -171,6 +171,6 @@ public class DebugUI : SingletonMonobehaviour<DebugUI>
 
         Set("Network", "RoundTripTime", timeManager.RoundTripTime, "0 ms");
         // Clamped at zero so the shown latency is never negative.
-        Set("Network", "Latency", Mathf.Max(timeManager.RoundTripTime - (timeManager.TickRate / 1.0f), 0.0f), "0 ms");
+        Set("Network", "Latency", Mathf.Max(timeManager.RoundTripTime - (1000.0f / timeManager.TickRate), 0.0f), "0 ms");
     }
 }

@@ -43,7 +43,7 @@ public class DynamicRenderTexture : MonoBehaviour
         Vector2 diff = screenResolution / targetResolution;
         float downFactor = Mathf.Min(diff.x, diff.y);
         
-        int intDownFactor = Mathf.FloorToInt(downFactor);
+        int intDownFactor = Mathf.Max(1, Mathf.FloorToInt(downFactor));
         
         Vector2 actualResolution = screenResolution / intDownFactor;
         Vector2 clampedActualResolution = new(Mathf.Clamp(actualResolution.x, 16.0f, 1920.0f), Mathf.Clamp(actualResolution.y, 9.0f, 1080.0f));

@@ -12,9 +12,9 @@ public class GrenadeController : MonoBehaviour
     void Start()
     {
         NetworkObject networkObject = GetComponent<NetworkObject>();
-        // With a detonation time of zero or less, no smoke spawns and the grenade is never
-        // despawned here.
-        if (detonationTime > 0)
+        // Only the server spawns the smoke. With a detonation time of zero or less, no smoke spawns
+        // and the grenade is never despawned here.
+        if (detonationTime > 0 && networkObject.IsServerInitialized)
         {
             Util.ExecuteAfterTime(this, detonationTime, () =>
             {

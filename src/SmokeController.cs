@@ -9,7 +9,8 @@ public class SmokeController : MonoBehaviour
     private void Start()
     {
         NetworkObject networkObject = GetComponent<NetworkObject>();
-        // Despawns this network object lifetimeSeconds after Start, which is 25 by default.
-        Util.ExecuteAfterTime(this, lifetimeSeconds, () => networkObject.Despawn());
+        // The server despawns this network object lifetimeSeconds after Start, which is 25 by default.
+        if (networkObject.IsServerInitialized)
+            Util.ExecuteAfterTime(this, lifetimeSeconds, () => networkObject.Despawn());
     }
 }

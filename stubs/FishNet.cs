@@ -101,6 +101,7 @@ namespace FishNet.Object
 
         public int ObjectId { get; internal set; } = -1;
         public NetworkConnection Owner { get; internal set; }
+        public bool IsServerInitialized => server != null;
 
         internal void StartClient()
         {

@@ -115,7 +115,12 @@ public class PlayerTests
         Host.Run(25f);
         Assert.Null(Game.Find<SmokeController>());
 
-        Host.Set(Game.Field<GameObject>(player, "grenadePrefab").GetComponent<GrenadeController>(), "detonationTime", 0f);
+        GameObject grenadePrefab = Game.Field<GameObject>(player, "grenadePrefab"), clientCopy = Object.Instantiate(grenadePrefab, Vector3.zero, Quaternion.identity);
+        Host.Run(3f);
+        Assert.Null(Game.Find<SmokeController>());
+        Object.Destroy(clientCopy);
+
+        Host.Set(grenadePrefab.GetComponent<GrenadeController>(), "detonationTime", 0f);
         Game.Press("<Mouse>/rightButton");
         Host.Run(5f);
         Assert.NotNull(Game.Find<GrenadeController>());

@@ -43,6 +43,11 @@ public class ScreenTests
         camera.GetComponent<DynamicRenderTexture>().Initialize();
         Screen.dpi = 96f;
         Assert.Equal((16, 9), (camera.targetTexture.width, camera.targetTexture.height));
+
+        (Screen.width, Screen.height, Screen.dpi) = (1280, 720, 20f);
+        camera.GetComponent<DynamicRenderTexture>().Initialize();
+        (Screen.width, Screen.height, Screen.dpi) = (1920, 1080, 96f);
+        Assert.Equal((1280, 720), (camera.targetTexture.width, camera.targetTexture.height));
     }
 
     [Fact]

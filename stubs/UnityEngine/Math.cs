@@ -155,6 +155,7 @@ namespace UnityEngine
 
         public static int Min(int a, int b) => Math.Min(a, b);
         public static float Min(float a, float b) => MathF.Min(a, b);
+        public static int Max(int a, int b) => Math.Max(a, b);
         public static float Max(float a, float b) => MathF.Max(a, b);
         public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
