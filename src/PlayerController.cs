@@ -167,7 +167,7 @@ public class PlayerController : NetworkBehaviour
 
             ammoUI = Util.FindByName<TextMeshProUGUI>("BottomRight (TMP)");
 
-            ulong steamId = global::GameClient.FishySteamworks.LocalUserSteamID;
+            ulong steamId = GameClient.FishySteamworks.LocalUserSteamID;
             SetSteamID(steamId);
             Debug.Log("Steam ID for local user is: " + steamId + ", name: " + UserData.Get(steamId).Name);
 
@@ -218,7 +218,7 @@ public class PlayerController : NetworkBehaviour
         Quaternion spreadRotation = Quaternion.Euler(spreadX, spreadY, 0f);
         Vector3 spreadDirection = spreadRotation * playerMovement.CameraTarget.forward;
 
-        bool hitPerson = BulletRaycast.FireBullet(playerMovement.CameraTarget.position, spreadDirection);
+        BulletRaycast.FireBullet(playerMovement.CameraTarget.position, spreadDirection);
     }
     void Input_AttackSecondary(InputAction.CallbackContext ctx)
     {
