@@ -14,8 +14,7 @@ public class ObjectPool<T>
         
         for (int i = 0; i < poolSize; i++)
         {
-            T instance = instantiate();
-            this.objects[i] = instance;
+            this.objects[i] = instantiate();
         }
     }
     
