@@ -120,7 +120,7 @@ namespace FishNet.Object
     {
         public NetworkObject NetworkObject => GetComponentInParent<NetworkObject>();
         public bool IsOwner => NetworkObject.Owner?.IsLocalClient == true;
-        public bool HasAuthority => IsOwner || (NetworkObject.server != null && NetworkObject.Owner == null);
+        public bool HasAuthority => IsOwner || (NetworkObject.IsServerInitialized && NetworkObject.Owner == null);
         public int OwnerId => NetworkObject.Owner?.ClientId ?? -1;
         internal int ComponentIndex => Array.IndexOf(NetworkObject.behaviours, this);
 
